@@ -1,0 +1,89 @@
+namespace KNmCtaCoBD.Tests
+{
+    using System;
+    using System.Linq;
+    using System.Runtime.InteropServices;
+    using System.Threading;
+    using Xunit;
+
+    /// <summary>Failures as the COM caller sees them: faults, refused logins, dropped sessions.</summary>
+    public class ErroresTests
+    {
+        const string Inactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
+        [Fact]
+        public void LaFallaDelServidorLlegaConSuTexto()
+        {
+            using (var servidor = new Servidor())
+            {
+                var cliente = servidor.Cliente("ana");
+                object parametros = DBNull.Value, dueno = null;
+                var e = Assert.Throws<COMException>(() => cliente.AS_GetRecords("nada", -1, out _, 0, "", ref parametros, ref dueno));
+                Assert.Equal("El proveedor nada no existe", e.Message);
+
+                var sinIngreso = new KNmCtaCo();
+                sinIngreso.Set_Appserver("localhost", servidor.Puerto);
+                e = Assert.Throws<COMException>(() => sinIngreso.BuscarFechaServidor());
+                Assert.Equal("La sesión no ha ingresado: ejecute ProgramLogin", e.Message);
+            }
+        }
+
+        [Fact]
+        public void ElIngresoRechazadoDevuelveUnoYElError()
+        {
+            using (var servidor = new Servidor())
+            {
+                var cliente = new KNmCtaCo();
+                cliente.Set_Appserver("localhost", servidor.Puerto);
+                Assert.Equal(1, cliente.ProgramLogin(new object[] { "" }, out _, out string error));
+                Assert.Equal("Usuario no informado", error);
+            }
+        }
+
+        [Fact]
+        public void TrasLaCaidaLaLlamadaSeRepiteConElMismoUsuario()
+        {
+            using (var servidor = new Servidor(1))
+            {
+                var cliente = servidor.Cliente("eva");
+                cliente.EjecutarSQL(new object[] { "create table t_caida (id integer)" }, out _, out _);
+                cliente.EjecutarSQL(new object[] { "insert into t_caida values (7), (8)" }, out _, out _);
+                Thread.Sleep(2500);
+                object parametros = DBNull.Value, dueno = null;
+                var filas = cliente.AS_GetRecords("t_caida", -1, out int cuenta, 0, "", ref parametros, ref dueno);
+                Assert.Equal(new object[] { new object[] { 7L }, new object[] { 8L } }, filas);
+                Assert.Equal(2, servidor.Registro.Count(l => l.StartsWith("ProgramLogin ")));
+                Assert.Equal(1, servidor.Registro.Count(l => l.StartsWith("AS_GetRecords usuario=eva ")));
+            }
+        }
+
+        [Fact]
+        public void SinReintentoLaCaidaLlegaAlLlamador()
+        {
+            using (var servidor = new Servidor(1))
+            {
+                var cliente = servidor.Cliente("eva");
+                Thread.Sleep(2500);
+                var e = Assert.Throws<COMException>(() => cliente.Generic(new object[] { 1 }, out _));
+                Assert.EndsWith("Exception" + Inactividad, e.Message);
+                object parametros = null, dueno = null;
+                e = Assert.Throws<COMException>(() => cliente.AS_Execute("t", "select 1", ref parametros, ref dueno));
+                Assert.DoesNotContain(Inactividad, e.Message);
+                Assert.Single(servidor.Registro, l => l.StartsWith("ProgramLogin "));
+                Assert.Null(Record.Exception(() => cliente.Dispose()));
+            }
+        }
+
+        [Fact]
+        public void DisposeCierraElCanal()
+        {
+            using (var servidor = new Servidor())
+            {
+                var cliente = servidor.Cliente("ana");
+                cliente.Dispose();
+                var e = Assert.Throws<COMException>(() => cliente.BuscarFechaServidor());
+                Assert.StartsWith("System.ObjectDisposedException", e.Message);
+            }
+        }
+    }
+}
