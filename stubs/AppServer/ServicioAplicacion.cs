@@ -68,9 +68,8 @@ namespace AppServer
             return "\"" + ProviderName + "\"";
         }
 
-        object[] Columnas(string ProviderName)
+        object[] Columnas(string tabla)
         {
-            var tabla = Tabla(ProviderName);
             lock (baseDatos)
             {
                 using (var comando = Comando("select * from " + tabla + " limit 0", new object[0]))
@@ -122,13 +121,14 @@ namespace AppServer
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
-            return Columnas(ProviderName);
+            return Columnas(Tabla(ProviderName));
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            var primera = "\"" + Columnas(ProviderName)[0] + "\"";
-            return Consultar("select * from " + Tabla(ProviderName) + " where " + primera + " = $1", Row, 1).FirstOrDefault();
+            var tabla = Tabla(ProviderName);
+            var primera = "\"" + Columnas(tabla)[0] + "\"";
+            return Consultar("select * from " + tabla + " where " + primera + " = $1", Row, 1).FirstOrDefault();
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
