@@ -50,7 +50,7 @@ namespace KNmCtaCoBD.Tests
                 cliente.EjecutarSQL(new object[] { "insert into t_caida values (7), (8)" }, out _, out _);
                 Thread.Sleep(2500);
                 object parametros = DBNull.Value, dueno = null;
-                var filas = cliente.AS_GetRecords("t_caida", -1, out int cuenta, 0, "", ref parametros, ref dueno);
+                var filas = cliente.AS_GetRecords("t_caida", -1, out _, 0, "", ref parametros, ref dueno);
                 Assert.Equal(new object[] { new object[] { 7L }, new object[] { 8L } }, filas);
                 Assert.Equal(2, servidor.Registro.Count(l => l.StartsWith("ProgramLogin ")));
                 Assert.Equal(1, servidor.Registro.Count(l => l.StartsWith("AS_GetRecords usuario=eva ")));

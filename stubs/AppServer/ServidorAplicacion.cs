@@ -32,7 +32,7 @@ namespace AppServer
 
         /// <summary>
         /// Listens on the loopback address at puerto (0 = a free one). A session that brings no
-        /// message for segundosInactividad seconds is closed (0 = no limit).
+        /// message for segundosInactividad seconds is aborted (0 = no limit).
         /// </summary>
         public ServidorAplicacion(int puerto, int segundosInactividad, Action<string> registrar)
         {
