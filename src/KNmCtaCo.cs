@@ -46,8 +46,8 @@ namespace KNmCtaCoBD
         {
             this.Set_Appserver(g_valueA, g_valueB);
             // Replays the data saved by the last ProgramLogin call on the new channel. A result of
-            // 1 becomes a COMException carrying the server's error text, and any other result lets
-            // the caller go on to repeat its request.
+            // 1 becomes a COMException carrying the error text, and any other result lets the
+            // caller go on to repeat its request.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -57,9 +57,13 @@ namespace KNmCtaCoBD
         public void Set_Appserver(string valueA, string valueB)
         {
             // Kept so InicializaServer can rebuild the channel with the same values after a
-            // connection failure.
+            // connection failure. The channel it replaces is aborted to release its connection.
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKNmCtaCoWCF>(valueA, valueB).Channel;
         }
 
@@ -96,17 +100,10 @@ namespace KNmCtaCoBD
                 }
                 return _AS_ApplyUpdates;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                // A timeout is retried the same way, so the delta can reach the server twice if
-                // the first attempt completed there.
-                InicializaServer();
-                _AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_AS_ApplyUpdates == null)
-                {
-                    return System.DBNull.Value;
-                }
-                return _AS_ApplyUpdates;
+                // A timeout is not retried: the server may have applied the delta already.
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (System.Exception e)
             {
@@ -196,7 +193,7 @@ namespace KNmCtaCoBD
             }
             catch (TimeoutException e)
             {
-                // Unlike updates and record reads, a timeout here is not retried. The caller gets
+                // Unlike record reads, a timeout here is not retried. The caller gets
                 // the exception type name followed by the inactivity message.
                 throw new COMException(e.GetType().FullName + Message);
             }
@@ -325,18 +322,18 @@ namespace KNmCtaCoBD
             }
             catch (CommunicationException e)
             {
-                // Communication and timeout failures are not thrown here. The caller gets 0 with
-                // the exception text in p_txtError, and InicializaServer throws only when the
-                // result is 1.
+                // Communication and timeout failures are not thrown here. The caller gets 1 with
+                // the exception text in p_txtError, as for a refused login, which InicializaServer
+                // throws.
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (System.Exception e)
             {
@@ -530,13 +527,9 @@ namespace KNmCtaCoBD
                 pDataOUT = dataOUT;
                 return returnValue;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                InicializaServer();
-                var dataIN = (object[])pDataIN;
-                var returnValue = com.EjecutarSQL(dataIN, out object[] dataOUT, out pStError);
-                pDataOUT = dataOUT;
-                return returnValue;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (System.Exception e)
             {

@@ -2,8 +2,11 @@ namespace KNmCtaCoBD.Tests
 {
     using System;
     using System.Linq;
+    using System.Reflection;
     using System.Runtime.InteropServices;
+    using System.ServiceModel;
     using System.Threading;
+    using System.Threading.Tasks;
     using Xunit;
 
     /// <summary>Failures as the COM caller sees them: faults, refused logins, dropped sessions.</summary>
@@ -71,6 +74,35 @@ namespace KNmCtaCoBD.Tests
                 Assert.DoesNotContain(Inactividad, e.Message);
                 Assert.Single(servidor.Registro, l => l.StartsWith("ProgramLogin "));
                 Assert.Null(Record.Exception(() => cliente.Dispose()));
+            }
+        }
+
+        [Fact]
+        public void UnaEsperaVencidaNoRepiteLaEscritura()
+        {
+            using (var servidor = new Servidor())
+            {
+                var ocupado = servidor.Cliente("ana");
+                ocupado.EjecutarSQL(new object[] { "create table t_espera (id integer)" }, out _, out _);
+                // While another session's long query holds the database, the write waits on the
+                // server past the client's timeout and is applied there afterwards.
+                void Escribir(Action<KNmCtaCo> escritura)
+                {
+                    var cliente = servidor.Cliente("eva");
+                    var canal = (IContextChannel)typeof(KNmCtaCo).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente);
+                    canal.OperationTimeout = TimeSpan.FromMilliseconds(300);
+                    var consultas = servidor.Registro.Count(l => l.StartsWith("EjecutarSQL usuario=ana "));
+                    var larga = Task.Run(() => ocupado.EjecutarSQL(new object[] { "with recursive c(x) as (select 1 union all select x + 1 from c where x < 5000000) select count(*) from c" }, out _, out _));
+                    SpinWait.SpinUntil(() => servidor.Registro.Count(l => l.StartsWith("EjecutarSQL usuario=ana ")) > consultas);
+                    var e = Assert.Throws<COMException>(() => escritura(cliente));
+                    Assert.Equal("System.TimeoutException" + Inactividad, e.Message.Replace("  ", ""));
+                    larga.Wait();
+                }
+                object dueno = null;
+                Escribir(cliente => cliente.AS_ApplyUpdates("t_espera", new object[] { new object[] { 1 } }, 0, out _, ref dueno));
+                Escribir(cliente => cliente.EjecutarSQL(new object[] { "insert into t_espera values (2)" }, out _, out _));
+                ocupado.EjecutarSQL(new object[] { "select id from t_espera order by id" }, out object filas, out _);
+                Assert.Equal(new object[] { new object[] { 1L }, new object[] { 2L } }, filas);
             }
         }
 
