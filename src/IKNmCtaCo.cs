@@ -11,7 +11,7 @@ namespace KNmCtaCoBD
     [GuidAttribute("C2590F6A-EB47-4D5A-9E9E-BC1B2E6EE29E")]
     public interface IKNmCtaCo
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 

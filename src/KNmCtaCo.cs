@@ -29,9 +29,9 @@ namespace KNmCtaCoBD
 
         string g_Txterror;
 
-        string g_valueA;
+        string g_servidor;
 
-        string g_valueB;
+        string g_puerto;
 
         public KNmCtaCo()
         {
@@ -44,7 +44,7 @@ namespace KNmCtaCoBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_servidor, g_puerto);
             // Replays the data saved by the last ProgramLogin call on the new channel. A result of
             // 1 becomes a COMException carrying the error text, and any other result lets the
             // caller go on to repeat its request.
@@ -54,17 +54,17 @@ namespace KNmCtaCoBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
             // Kept so InicializaServer can rebuild the channel with the same values after a
             // connection failure. The channel it replaces is aborted to release its connection.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IKNmCtaCoWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmCtaCoWCF>(servidor, puerto).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
