@@ -69,18 +69,18 @@ namespace KNmCtaCoBD
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object _AS_ApplyUpdates;
+            object retorno;
             try
             {
-                _AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 // A null result becomes DBNull so the COM caller gets a variant it can test
                 // instead of an empty reference.
-                if (_AS_ApplyUpdates == null)
+                if (retorno == null)
                 {
                     return System.DBNull.Value;
                 }
-                return _AS_ApplyUpdates;
+                return retorno;
             }
             catch (FaultException e)
             {
@@ -92,13 +92,13 @@ namespace KNmCtaCoBD
                 // channel. A failure on this second attempt leaves the catch block as the raw
                 // exception, not a COMException.
                 InicializaServer();
-                _AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
-                if (_AS_ApplyUpdates == null)
+                if (retorno == null)
                 {
                     return System.DBNull.Value;
                 }
-                return _AS_ApplyUpdates;
+                return retorno;
             }
             catch (TimeoutException e)
             {
