@@ -125,8 +125,8 @@ namespace KNmCtaCoBD
 
             // Any value that is not already an array, including a single scalar, is wrapped in a
             // one-element array to fit the object[] contract.
-            if (Params is object[] && !(Params is System.DBNull))
-                parametrosPE = ((object[])Params);
+            if (Params is object[])
+                parametrosPE = (object[])Params;
             else
             {
                 parametrosPE = new object[1];
@@ -311,8 +311,7 @@ namespace KNmCtaCoBD
                 // Stored before the call so InicializaServer can repeat this login after a
                 // reconnect, even if this call itself fails.
                 g_data_in = p_data_in;
-                object[] pDataIN = (object[])p_data_in;
-                int retorno = com.ProgramLogin(pDataIN, out object[] pDataOUT, out p_txtError);
+                int retorno = com.ProgramLogin((object[])p_data_in, out object[] pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return retorno;
             }
@@ -355,8 +354,7 @@ namespace KNmCtaCoBD
                 parametros = (object[])pDataIN;
             try
             {
-                int retorno;
-                retorno = com.Generic(parametros, out object[] parametrosRetorno);
+                int retorno = com.Generic(parametros, out object[] parametrosRetorno);
                 pDataOUT = parametrosRetorno;
                 return retorno;
             }
@@ -430,9 +428,7 @@ namespace KNmCtaCoBD
         {
             try
             {
-
-                object[] dataIN = (object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(dataIN, pStParams, pStTipUsua, pStCodUsua, out object[] DataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out object[] DataOUT);
                 pDataOUT = DataOUT;
             }
             catch (FaultException e)
@@ -457,9 +453,7 @@ namespace KNmCtaCoBD
         {
             try
             {
-                object[] DataIN = (object[])pDataIN;
-                int DataOUT = com.GenerarRMT(DataIN);
-                return DataOUT;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -483,8 +477,7 @@ namespace KNmCtaCoBD
         {
             try
             {
-                object[] DataIN = (object[])pDataIN;
-                com.AsignaEmpresa(DataIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -508,8 +501,7 @@ namespace KNmCtaCoBD
         {
             try
             {
-                var dataIN = (object[])pDataIN;
-                var returnValue = com.EjecutarSQL(dataIN, out object[] dataOUT, out pStError);
+                var returnValue = com.EjecutarSQL((object[])pDataIN, out object[] dataOUT, out pStError);
                 pDataOUT = dataOUT;
                 return returnValue;
             }
@@ -522,8 +514,7 @@ namespace KNmCtaCoBD
                 // Retried like AS_ApplyUpdates, so the request can run twice on the server if the
                 // first call completed before the failure.
                 InicializaServer();
-                var dataIN = (object[])pDataIN;
-                var returnValue = com.EjecutarSQL(dataIN, out object[] dataOUT, out pStError);
+                var returnValue = com.EjecutarSQL((object[])pDataIN, out object[] dataOUT, out pStError);
                 pDataOUT = dataOUT;
                 return returnValue;
             }
