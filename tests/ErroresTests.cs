@@ -94,6 +94,8 @@ namespace KNmCtaCoBD.Tests
                     var consultas = servidor.Registro.Count(l => l.StartsWith("EjecutarSQL usuario=ana "));
                     var larga = Task.Run(() => ocupado.EjecutarSQL(new object[] { "with recursive c(x) as (select 1 union all select x + 1 from c where x < 5000000) select count(*) from c" }, out _, out _));
                     SpinWait.SpinUntil(() => servidor.Registro.Count(l => l.StartsWith("EjecutarSQL usuario=ana ")) > consultas);
+                    // The server logs the query just before it takes the database; this gives it time to.
+                    Thread.Sleep(200);
                     var e = Assert.Throws<COMException>(() => escritura(cliente));
                     Assert.Equal("System.TimeoutException" + Inactividad, e.Message.Replace("  ", ""));
                     larga.Wait();
